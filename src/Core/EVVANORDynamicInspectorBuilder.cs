@@ -1,4 +1,7 @@
 using System;
+using System.Reflection;
+using System.Reflection.Emit;
+using EVVANOR.StorageMOD.UI;
 using Mafi;
 using Mafi.Core.Buildings.Storages;
 using Mafi.Core.Entities.Static.Layout;
@@ -12,11 +15,31 @@ namespace EVVANOR.StorageMOD.Core
     public static class EVVANORDynamicInspectorBuilder
     {
         /// <summary>
-        /// Always returns null, so a caller has to handle a null type.
+        /// Builds, at run time, a public concrete subclass of the abstract EVVANORStorageInspector.
+        /// Its public constructor takes the base constructor's eight arguments and hands them on.
         /// </summary>
         public static Type FGCreateInspectorSubclass()
         {
-            return null;
+            var baseCtor = typeof(EVVANORStorageInspector).GetConstructors(
+                BindingFlags.Instance | BindingFlags.NonPublic)[0];
+            var parameterTypes = Array.ConvertAll(baseCtor.GetParameters(), p => p.ParameterType);
+
+            var assemblyName = new AssemblyName("EVVANOR.StorageMOD.Inspectors");
+            var typeBuilder = AssemblyBuilder.DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.Run)
+                .DefineDynamicModule(assemblyName.Name)
+                .DefineType("EVVANOR.StorageMOD.UI.EVVANORStorageInspectorImpl",
+                    TypeAttributes.Public | TypeAttributes.Sealed, typeof(EVVANORStorageInspector));
+
+            var il = typeBuilder.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard,
+                parameterTypes).GetILGenerator();
+            for (short i = 0; i <= parameterTypes.Length; i++)
+            {
+                il.Emit(OpCodes.Ldarg, i);
+            }
+            il.Emit(OpCodes.Call, baseCtor);
+            il.Emit(OpCodes.Ret);
+
+            return typeBuilder.CreateType();
         }
     }
 }
