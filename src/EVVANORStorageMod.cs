@@ -1,8 +1,12 @@
+using System.IO;
+using System.Linq;
 using EVVANOR.StorageMOD.Core;
+using EVVANOR.StorageMOD.SaveSystem;
 using HarmonyLib;
 using Mafi;
 using Mafi.Core.Buildings.Storages;
 using Mafi.Core.Mods;
+using Mafi.Core.Prototypes;
 
 namespace EVVANOR.StorageMOD
 {
@@ -26,6 +30,25 @@ namespace EVVANOR.StorageMOD
             EVVANORIsProductSupportedHook.Instance.EVVANORInit(config);
             EVVANORIsTruckProductSupportedHook.Instance.EVVANORInit(entities, config);
             EVVANORStorageTransferHook.Instance.EVVANORInit(entities);
+
+            EVVANORSaveLoadManager.Initialize(
+                Path.GetDirectoryName(typeof(EVVANORStorageMod).Assembly.Location),
+                context.SaveManager.GameName,
+                config,
+                context.SaveManager.SavesFolder);
+            EVVANORSaveLoadManager.LoadAndApplyAll();
+
+            // Copied first, because EVVANORChangeProtoCap writes into ProtoCapacities.
+            foreach (var kvp in config.ProtoCapacities.ToList())
+            {
+                if (context.ProtosDb.TryGetProto(new Proto.ID(kvp.Key), out StorageProto proto))
+                {
+                    EVVANORCapacityManager.Instance.EVVANORChangeProtoCap(proto, kvp.Value);
+                }
+            }
+            EVVANORCapacityManager.Instance.EVVANORApplySavedCaps();
+            EVVANORAutoFillManager.Instance.EVVANORApplySavedAutoFillStates();
+            context.SaveManager.GameSaved += EVVANORSaveLoadManager.SaveAll;
 
             if (!_evvanorPatched)
             {

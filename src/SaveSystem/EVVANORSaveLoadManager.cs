@@ -67,6 +67,15 @@ namespace EVVANOR.StorageMOD.SaveSystem
                     }
                 }
 
+                // The key is the entity id and the value is the mode's number.
+                if (_config?.AutoFillStates != null)
+                {
+                    foreach (var kvp in _config.AutoFillStates)
+                    {
+                        data.AutoFillStates[kvp.Key.ToString()] = (int)kvp.Value;
+                    }
+                }
+
                 // Lists are copied with any duplicates, and ApplyData drops duplicates on load.
                 if (_config?.AllowAllStorages != null)
                 {
@@ -239,6 +248,18 @@ namespace EVVANOR.StorageMOD.SaveSystem
                 _config.ProtoCapacities[kvp.Key] = kvp.Value;
             }
 
+            foreach (var kvp in data.AutoFillStates)
+            {
+                try
+                {
+                    _config.AutoFillStates[int.Parse(kvp.Key)] = (EVVANORAutoFillMode)kvp.Value;
+                }
+                catch (Exception ex)
+                {
+                    Log.Error("[EVVANOR] 应用自动填充状态失败 " + kvp.Key + ": " + ex.Message);
+                }
+            }
+
             // Clears first, then skips repeats, so the list mirrors the file without duplicates.
             _config.AllowAllStorages.Clear();
             foreach (var id in data.AllowAllStorages)
@@ -384,6 +405,12 @@ namespace EVVANOR.StorageMOD.SaveSystem
                 if (protoCapacitiesMatch.Success)
                 {
                     ParseDictInts(protoCapacitiesMatch.Groups[1].Value, data.ProtoCapacities);
+                }
+
+                var autoFillStatesMatch = Regex.Match(json, "\"autoFillStates\"\\s*:\\s*\\{([^}]*)\\}");
+                if (autoFillStatesMatch.Success)
+                {
+                    ParseDictInts(autoFillStatesMatch.Groups[1].Value, data.AutoFillStates);
                 }
 
                 var allowAllStoragesMatch = Regex.Match(json, "\"allowAllStorages\"\\s*:\\s*\\[([^\\]]*)\\]");
