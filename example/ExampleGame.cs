@@ -27,6 +27,9 @@ namespace EVVANOR.StorageMOD.Example
             "open <storage id> | print | click <place> | type <place> [text] | toggle <place> | slide <place> <value>"
             + " | assign <storage id> <product> | carry <truck id> <product> | save | quit";
 
+        private readonly EntitiesManager _entities = new EntitiesManager();
+        private readonly ProductProto[] _products;
+        private readonly SaveManager _saveManager;
         private readonly InspectorsRegistry _inspectors;
         private BaseStorageInspector<Storage> _inspector;
 
@@ -42,29 +45,25 @@ namespace EVVANOR.StorageMOD.Example
             var unit = protos.Add(new StorageProto("StorageUnit", new Quantity(500), "Unit"));
             var coal = protos.Add(new ProductProto("Coal", "Loose"));
             var water = protos.Add(new ProductProto("Water", "Fluid"));
-            Products = new[] { coal, protos.Add(new ProductProto("IronOre", "Loose")), water, protos.Add(new ProductProto("Steel", "Unit")) };
+            _products = new[] { coal, protos.Add(new ProductProto("IronOre", "Loose")), water, protos.Add(new ProductProto("Steel", "Unit")) };
 
-            Entities.Add(new Storage(new EntityId(10), loose)).AssignProduct(coal);
-            Entities.Add(new Storage(new EntityId(11), loose));
-            Entities.Add(new Storage(new EntityId(12), fluid)).AssignProduct(water);
-            Entities.Add(new Storage(new EntityId(13), unit));
-            Entities.Add(new Truck(new EntityId(20), protos.Add(new TruckProto("TruckLoose", "Loose"))));
-            Entities.Add(new Truck(new EntityId(21), protos.Add(new TruckProto("TruckFluid", "Fluid"))));
+            _entities.Add(new Storage(new EntityId(10), loose)).AssignProduct(coal);
+            _entities.Add(new Storage(new EntityId(11), loose));
+            _entities.Add(new Storage(new EntityId(12), fluid)).AssignProduct(water);
+            _entities.Add(new Storage(new EntityId(13), unit));
+            _entities.Add(new Truck(new EntityId(20), protos.Add(new TruckProto("TruckLoose", "Loose"))));
+            _entities.Add(new Truck(new EntityId(21), protos.Add(new TruckProto("TruckFluid", "Fluid"))));
 
-            SaveManager = new SaveManager(gameName, gameSavesFolder);
+            _saveManager = new SaveManager(gameName, gameSavesFolder);
             _inspectors = new InspectorsRegistry(new UiContext(canCheat));
             new EVVANORStorageMod().Initialize(new ModContext
             {
-                EntitiesManager = Entities,
+                EntitiesManager = _entities,
                 ProtosDb = protos,
-                SaveManager = SaveManager,
+                SaveManager = _saveManager,
                 Inspectors = _inspectors,
             });
         }
-
-        public EntitiesManager Entities { get; } = new EntitiesManager();
-        public SaveManager SaveManager { get; }
-        public IReadOnlyList<ProductProto> Products { get; }
 
         public Storage Storage(int id) => Get<Storage>(id.ToString());
 
@@ -102,7 +101,7 @@ namespace EVVANOR.StorageMOD.Example
                     case "carry":
                         return Get<Truck>(words[1]).IsProductSupported(Product(words[2])) ? "yes" : "no";
                     case "save":
-                        SaveManager.Save();
+                        _saveManager.Save();
                         return "saved";
                     default:
                         return "unknown command; commands: " + Commands;
@@ -117,14 +116,14 @@ namespace EVVANOR.StorageMOD.Example
 
         private T Get<T>(string id) where T : Entity
         {
-            return Entities.TryGetEntity(new EntityId(int.Parse(id)), out T entity)
+            return _entities.TryGetEntity(new EntityId(int.Parse(id)), out T entity)
                 ? entity
                 : throw new KeyNotFoundException("no " + typeof(T).Name + " " + id);
         }
 
         private ProductProto Product(string name)
         {
-            return Products.FirstOrDefault(p => p.Id.Value == name)
+            return _products.FirstOrDefault(p => p.Id.Value == name)
                 ?? throw new KeyNotFoundException("no product " + name);
         }
 
