@@ -260,9 +260,9 @@ namespace EVVANOR.StorageMOD.UI
             this.Observe(() => Entity.Prototype.Capacity).Do(defaultCap =>
             {
                 _evvanorDefaultCapLabel.Value(ModTranslation.LocFmt("Default: {0}", string.Format("{0:N0}", defaultCap.Value)));
-                // The slider spans the prototype capacity up to 100,000,000. These are the same
-                // bounds EVVANORApplyCapacityFromInput clamps to, so change both together.
-                _evvanorSlider.Range(defaultCap.Value, 100000000);
+                // The slider spans the prototype capacity up to EVVANOR_MAX_CAP, the same bounds
+                // that EVVANORApplyCapacityFromInput clamps to.
+                _evvanorSlider.Range(defaultCap.Value, EVVANORCapacityManager.EVVANOR_MAX_CAP);
             });
 
             this.Observe(() => Entity).Do(entity =>
@@ -306,10 +306,10 @@ namespace EVVANOR.StorageMOD.UI
                     newCap = minCap;
                     _evvanorCapacityInput.Text(minCap.ToString());
                 }
-                if (newCap > 100000000)
+                if (newCap > EVVANORCapacityManager.EVVANOR_MAX_CAP)
                 {
-                    newCap = 100000000;
-                    _evvanorCapacityInput.Text((100000000).ToString());
+                    newCap = EVVANORCapacityManager.EVVANOR_MAX_CAP;
+                    _evvanorCapacityInput.Text(newCap.ToString());
                 }
                 EVVANORCapacityManager.Instance.EVVANORChangeEntityCap(Entity, newCap);
             }
@@ -368,12 +368,12 @@ namespace EVVANOR.StorageMOD.UI
                 if (newThroughput < 3)
                 {
                     newThroughput = 3;
-                    _evvanorThroughputInput.Text((3).ToString());
+                    _evvanorThroughputInput.Text(newThroughput.ToString());
                 }
                 if (newThroughput > 7200)
                 {
                     newThroughput = 7200;
-                    _evvanorThroughputInput.Text((7200).ToString());
+                    _evvanorThroughputInput.Text(newThroughput.ToString());
                 }
 
                 // Apply both IoPort and storage transfer hooks
