@@ -78,11 +78,11 @@ namespace EVVANOR.StorageMOD.Core
             {
                 try
                 {
-                    var entityIdOption = _evvanorEntityManager.GetEntity(new EntityId(entityId));
+                    var entityOption = _evvanorEntityManager.GetEntity(new EntityId(entityId));
 
-                    if (entityIdOption.HasValue)
+                    if (entityOption.HasValue)
                     {
-                        if (entityIdOption.Value is Storage storage)
+                        if (entityOption.Value is Storage storage)
                         {
                             return EVVANORGetAutoFillModeFromStorage(storage);
                         }
@@ -251,8 +251,7 @@ namespace EVVANOR.StorageMOD.Core
 
                 if (storage.ConstructionState == ConstructionState.Constructed)
                 {
-                    var fillAmount = global::Mafi.Quantity.MaxValue;
-                    storeAsMuchMethod.Invoke(buffer, new object[] { fillAmount });
+                    storeAsMuchMethod.Invoke(buffer, new object[] { Quantity.MaxValue });
                 }
             }
             catch (Exception ex)
@@ -276,10 +275,9 @@ namespace EVVANOR.StorageMOD.Core
             {
                 try
                 {
-                    var entityId = new global::Mafi.Core.EntityId(kvp.Key);
-                    var entityIdOption = _evvanorEntityManager.GetEntity(entityId);
+                    var entityOption = _evvanorEntityManager.GetEntity(new EntityId(kvp.Key));
 
-                    if (entityIdOption.HasValue && entityIdOption.Value is Storage storage)
+                    if (entityOption.HasValue && entityOption.Value is Storage storage)
                     {
                         EVVANORSetCheatMode(storage, kvp.Value);
                     }
