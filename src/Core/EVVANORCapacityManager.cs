@@ -4,6 +4,7 @@ using System.Reflection;
 using Mafi;
 using Mafi.Core;
 using Mafi.Core.Buildings.Storages;
+using Mafi.Core.Entities;
 using Mafi.Core.Entities.Static;
 using Mafi.Core.Prototypes;
 
@@ -21,19 +22,19 @@ namespace EVVANOR.StorageMOD.Core
         private static readonly System.Lazy<EVVANORCapacityManager> _evvanorInstance =
             new System.Lazy<EVVANORCapacityManager>(() => new EVVANORCapacityManager());
 
-        private global::Mafi.Core.Entities.IEntitiesManager _evvanorEntityManager;
+        private IEntitiesManager _evvanorEntityManager;
         private EVVANORStorageConfig _evvanorConfig;
 
-/// <summary>
-/// Looked up once by exact signature. If it is null, EVVANORChangeEntityCap refuses and returns
-/// false.
-/// </summary>
-private static readonly System.Reflection.MethodInfo _evvanorForceCapMethod = typeof(StorageBase).GetMethod(
-    "ForceNewCapacityTo",
-    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic,
-    null,
-    new Type[] { typeof(Mafi.Quantity) },
-    null);
+        /// <summary>
+        /// Looked up once by exact signature. If it is null, EVVANORChangeEntityCap refuses and returns
+        /// false.
+        /// </summary>
+        private static readonly MethodInfo _evvanorForceCapMethod = typeof(StorageBase).GetMethod(
+            "ForceNewCapacityTo",
+            BindingFlags.Instance | BindingFlags.NonPublic,
+            null,
+            new Type[] { typeof(Quantity) },
+            null);
 
         public static EVVANORCapacityManager Instance => _evvanorInstance.Value;
 
@@ -42,7 +43,7 @@ private static readonly System.Reflection.MethodInfo _evvanorForceCapMethod = ty
 
         }
 
-        public void EVVANORInit(global::Mafi.Core.Entities.IEntitiesManager entityManager, EVVANORStorageConfig config)
+        public void EVVANORInit(IEntitiesManager entityManager, EVVANORStorageConfig config)
         {
             _evvanorEntityManager = entityManager;
             _evvanorConfig = config;
@@ -54,7 +55,7 @@ private static readonly System.Reflection.MethodInfo _evvanorForceCapMethod = ty
         /// </summary>
         public bool EVVANORChangeEntityCap(Storage storage, int newCap)
         {
-            newCap = System.Math.Max(EVVANOR_MIN_CAP, System.Math.Min(EVVANOR_MAX_CAP, newCap));
+            newCap = Math.Max(EVVANOR_MIN_CAP, Math.Min(EVVANOR_MAX_CAP, newCap));
 
             if (_evvanorForceCapMethod == null)
             {
@@ -64,8 +65,7 @@ private static readonly System.Reflection.MethodInfo _evvanorForceCapMethod = ty
 
             try
             {
-                var quantity = new Mafi.Quantity(newCap);
-                _evvanorForceCapMethod.Invoke(storage, new object[] { quantity });
+                _evvanorForceCapMethod.Invoke(storage, new object[] { new Quantity(newCap) });
 
                 // The entity's numeric id is stored in decimal as a StaticEntityProto.ID.
                 // EVVANORApplySavedCaps uses int.Parse and EVVANORGetEntityCap uses ToString, so
@@ -91,35 +91,34 @@ private static readonly System.Reflection.MethodInfo _evvanorForceCapMethod = ty
             }
         }
 
-    /// <summary>
-    /// Writes the shared prototype field, so every storage of this prototype is affected. The value
-    /// is recorded under the prototype id.
-    /// </summary>
-    public bool EVVANORChangeProtoCap(StorageProto proto, int newCap)
-    {
-        newCap = System.Math.Max(EVVANOR_MIN_CAP, System.Math.Min(EVVANOR_MAX_CAP, newCap));
-
-        try
+        /// <summary>
+        /// Writes the shared prototype field, so every storage of this prototype is affected. The value
+        /// is recorded under the prototype id.
+        /// </summary>
+        public bool EVVANORChangeProtoCap(StorageProto proto, int newCap)
         {
-            var capacityField = typeof(StorageBaseProto).GetField("Capacity",
-                BindingFlags.Instance | BindingFlags.Public);
-            if (capacityField != null)
+            newCap = Math.Max(EVVANOR_MIN_CAP, Math.Min(EVVANOR_MAX_CAP, newCap));
+
+            try
             {
-                var quantity = new Mafi.Quantity(newCap);
-                capacityField.SetValue(proto, quantity);
-                _evvanorConfig.ProtoCapacities[proto.Id.Value] = newCap;
-                return true;
-            }
+                var capacityField = typeof(StorageBaseProto).GetField("Capacity",
+                    BindingFlags.Instance | BindingFlags.Public);
+                if (capacityField != null)
+                {
+                    capacityField.SetValue(proto, new Quantity(newCap));
+                    _evvanorConfig.ProtoCapacities[proto.Id.Value] = newCap;
+                    return true;
+                }
 
-            Log.Error("[EVVANOR] 无法找到 Capacity 字段");
-            return false;
+                Log.Error("[EVVANOR] 无法找到 Capacity 字段");
+                return false;
+            }
+            catch (Exception ex)
+            {
+                Log.Error("[EVVANOR] 修改原型容量失败: " + ex);
+                return false;
+            }
         }
-        catch (Exception ex)
-        {
-            Log.Error("[EVVANOR] 修改原型容量失败: " + ex);
-            return false;
-        }
-    }
 
         public void EVVANORApplySavedCaps()
         {
@@ -128,25 +127,19 @@ private static readonly System.Reflection.MethodInfo _evvanorForceCapMethod = ty
                 return;
             }
 
-            int appliedCount = 0;
-            int missingCount = 0;
             var missingEntityIds = new List<StaticEntityProto.ID>();
 
             // Ids with no matching Storage are collected and removed after the loop, because
             // removing while enumerating would invalidate the enumerator.
-            using var enumerator = _evvanorConfig.StorageCapacities.GetEnumerator();
-            while (enumerator.MoveNext())
+            foreach (var kvp in _evvanorConfig.StorageCapacities)
             {
-                var kvp = enumerator.Current;
                 if (_evvanorEntityManager.TryGetEntity<Storage>(
-                    new global::Mafi.Core.EntityId(int.Parse(kvp.Key.Value)),
+                    new EntityId(int.Parse(kvp.Key.Value)),
                     out var storage))
                 {
                     try
                     {
-                        var quantity = new Mafi.Quantity(kvp.Value);
-                        _evvanorForceCapMethod.Invoke(storage, new object[] { quantity });
-                        appliedCount++;
+                        _evvanorForceCapMethod.Invoke(storage, new object[] { new Quantity(kvp.Value) });
                     }
                     catch (Exception ex)
                     {
@@ -156,7 +149,6 @@ private static readonly System.Reflection.MethodInfo _evvanorForceCapMethod = ty
                 else
                 {
                     missingEntityIds.Add(kvp.Key);
-                    missingCount++;
                 }
             }
 
