@@ -47,8 +47,7 @@ namespace EVVANOR.StorageMOD.Core
                     return false;
                 }
 
-                var currentValue = (Mafi.Quantity)field.GetValue(null);
-                int currentMaxTransfer = currentValue.Value;
+                int currentMaxTransfer = ((Quantity)field.GetValue(null)).Value;
 
                 // Captured only while unhooked and still 3, so ResetToDefault returns to the first
                 // value seen.
@@ -59,13 +58,11 @@ namespace EVVANOR.StorageMOD.Core
 
                 if (currentMaxTransfer != newMaxTransfer)
                 {
-                    var newQuantity = new Mafi.Quantity(newMaxTransfer);
-                    field.SetValue(null, newQuantity);
+                    field.SetValue(null, new Quantity(newMaxTransfer));
                     
                     // Reads the field back and returns false if the stored value differs from the
                     // request. _isHooked is still set in that case.
-                    var actualValue = (Mafi.Quantity)field.GetValue(null);
-                    int actual = actualValue.Value;
+                    int actual = ((Quantity)field.GetValue(null)).Value;
                     _currentMaxTransfer = actual;
                     _isHooked = true;
 

@@ -290,10 +290,8 @@ namespace EVVANOR.StorageMOD.SaveSystem
 
             // Every character invalid on the running platform becomes '_'. For example, "My/Save"
             // becomes "My_Save".
-            var invalidChars = Path.GetInvalidFileNameChars();
-            for (int i = 0; i < invalidChars.Length; i++)
+            foreach (var c in Path.GetInvalidFileNameChars())
             {
-                var c = invalidChars[i];
                 filename = filename.Replace(c, '_');
             }
             return filename;
